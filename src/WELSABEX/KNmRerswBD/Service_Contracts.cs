@@ -23,6 +23,7 @@ namespace KNmRerswBD
             [OperationContract(Action = "http://kactus/IKNmRerswWCF/AS_DataRequest", ReplyAction = "http://kactus/IKNmRerswWCF/AS_DataRequestResponse")]
             object AS_DataRequest(string ProviderName, object[] Data);
 
+            [ServiceKnownType(typeof(Object[]))]
             [OperationContract(Action = "http://kactus/IKNmRerswWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmRerswWCF/AS_GetProviderNamesResponse")]
             object AS_GetProviderNames();
             [ServiceKnownType(typeof(Object[]))]
