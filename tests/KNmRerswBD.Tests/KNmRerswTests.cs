@@ -66,6 +66,10 @@ namespace KNmRerswBD.Tests
                 server.Stop();
                 server.Start();
                 Assert.Equal(new object[] { new object[] { 1L } }, Sql(k, "SELECT 1"));
+                server.Stop();
+                Exception down = Record.Exception(() => k.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
+                server.Start();
+                Assert.IsType<COMException>(down);
             }
         }
 
