@@ -6,7 +6,7 @@ namespace KNmRerswBD
     [Guid("BC39B7B5-73B9-4C67-9D97-C9E663CC0C51"), ComVisible(true)]
     public interface IKNmRersw
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);

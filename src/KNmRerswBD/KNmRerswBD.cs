@@ -17,8 +17,8 @@ namespace KNmRerswBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KNmRersw()
         {
@@ -26,7 +26,7 @@ namespace KNmRerswBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -35,11 +35,11 @@ namespace KNmRerswBD
 
         #region IKNmRersw Miembros
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppService>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IAppService>(host, port).Channel;
         }
 
         #region IAppServer Miembros
