@@ -475,8 +475,7 @@ namespace KNmRerswBD
             try
             {
                 object[] o = ((object[])pDataIN);
-                int i = com.GenerarRMT(o);
-                return i;
+                return com.GenerarRMT(o);
             }
             catch (FaultException ex)
             {
