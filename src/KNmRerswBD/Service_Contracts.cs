@@ -10,7 +10,7 @@ namespace KNmRerswBD
         [ServiceContract(Namespace = "http://kactus", ConfigurationName = "ServiceReference.IKNmRerswWCF", SessionMode = SessionMode.Required)]
         public interface IAppService
         {
-            #region IKNmRersw Miembros
+            #region IAppServer Miembros
             [ServiceKnownType(typeof(object[]))]
             [OperationContract(Action = "http://kactus/IKNmRerswWCF/AS_ApplyUpdates", ReplyAction = "http://kactus/IKNmRerswWCF/AS_ApplyUpdatesResponse")]
             object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
